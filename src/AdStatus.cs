@@ -1,0 +1,7 @@
+/// <summary>
+/// What onRewardedVideoAd reports about a rewarded video.
+/// </summary>
+public enum AdStatus
+{
+    Completed
+}
