@@ -31,8 +31,7 @@ public static class AppLovin
 
     public static void PreloadInterstitial()
     {
-        interstitialReady |= AdsAvailable;
-        Report(AdsAvailable ? "LOADEDINTER" : "LOADINTERFAILED");
+        Load(ref interstitialReady, "LOADEDINTER", "LOADINTERFAILED");
     }
 
     public static bool HasPreloadedInterstitial()
@@ -42,19 +41,12 @@ public static class AppLovin
 
     public static void ShowInterstitial()
     {
-        if (interstitialReady)
-        {
-            interstitialReady = false;
-            Console.WriteLine("AppLovin interstitial shown");
-            Report("DISPLAYEDINTER");
-            Report("HIDDENINTER");
-        }
+        Show(ref interstitialReady, "interstitial", "DISPLAYEDINTER", "HIDDENINTER");
     }
 
     public static void LoadRewardedInterstitial()
     {
-        rewardedReady |= AdsAvailable;
-        Report(AdsAvailable ? "LOADEDREWARDED" : "LOADREWARDEDFAILED");
+        Load(ref rewardedReady, "LOADEDREWARDED", "LOADREWARDEDFAILED");
     }
 
     public static bool IsIncentInterstitialReady()
@@ -65,12 +57,23 @@ public static class AppLovin
     // The video is watched to its end.
     public static void ShowRewardedInterstitial()
     {
-        if (rewardedReady)
+        Show(ref rewardedReady, "rewarded video", "REWARDAPPROVEDINFO", "HIDDENREWARDED");
+    }
+
+    private static void Load(ref bool ready, string loadedEvent, string failedEvent)
+    {
+        ready |= AdsAvailable;
+        Report(AdsAvailable ? loadedEvent : failedEvent);
+    }
+
+    private static void Show(ref bool ready, string kind, string shownEvent, string closedEvent)
+    {
+        if (ready)
         {
-            rewardedReady = false;
-            Console.WriteLine("AppLovin rewarded video shown");
-            Report("REWARDAPPROVEDINFO");
-            Report("HIDDENREWARDED");
+            ready = false;
+            Console.WriteLine("AppLovin " + kind + " shown");
+            Report(shownEvent);
+            Report(closedEvent);
         }
     }
 

@@ -6,21 +6,9 @@ using System.Collections.Generic;
 
 namespace ChartboostSDK
 {
-    public class CBLocation
+    public enum CBLocation
     {
-        public static readonly CBLocation Default = new CBLocation("Default");
-
-        private readonly string name;
-
-        private CBLocation(string name)
-        {
-            this.name = name;
-        }
-
-        public override string ToString()
-        {
-            return name;
-        }
+        Default
     }
 
     public enum CBImpressionError

@@ -10,21 +10,9 @@ namespace GoogleMobileAds.Api
         Bottom
     }
 
-    public class AdSize
+    public enum AdSize
     {
-        public static readonly AdSize SmartBanner = new AdSize("SmartBanner");
-
-        private readonly string name;
-
-        private AdSize(string name)
-        {
-            this.name = name;
-        }
-
-        public override string ToString()
-        {
-            return name;
-        }
+        SmartBanner
     }
 
     public class AdRequest
