@@ -21,3 +21,4 @@ Console.WriteLine("ShowBestRewardedVideo: " + controller.ShowBestRewardedVideo()
 controller.ShowChartboostMoreApps();
 
 GameObject.Destroy(controller.gameObject);
+Engine.Frame(0f);

@@ -76,19 +76,38 @@ namespace UnityEngine
 
     public class Object
     {
+        internal bool destroyed;
+
+        // As in Unity, a destroyed object compares equal to null.
+        public static bool operator ==(Object left, Object right)
+        {
+            return left is null || left.destroyed ? right is null || right.destroyed : ReferenceEquals(left, right);
+        }
+
+        public static bool operator !=(Object left, Object right)
+        {
+            return !(left == right);
+        }
+
+        public override bool Equals(object other)
+        {
+            return other is Object otherObject && this == otherObject;
+        }
+
+        public override int GetHashCode()
+        {
+            return base.GetHashCode();
+        }
+
         // Unity keeps such objects through scene loads; this stand-in has one scene and never loads another.
         public static void DontDestroyOnLoad(Object target)
         {
         }
 
+        // As in Unity, the object goes when the current frame ends, before the next one starts.
         public static void Destroy(GameObject gameObject)
         {
-            foreach (MonoBehaviour component in gameObject.components)
-            {
-                component.enabled = false;
-                component.Send("OnDestroy");
-            }
-            Engine.objects.Remove(gameObject);
+            Engine.destroying.Add(gameObject);
         }
     }
 
@@ -174,11 +193,30 @@ namespace UnityEngine
     public static class Engine
     {
         internal static readonly List<GameObject> objects = new List<GameObject>();
+        internal static readonly HashSet<GameObject> destroying = new HashSet<GameObject>();
         internal static double now;
+
+        // Ends the last frame: what Destroy was called on gets OnDisable and OnDestroy and is gone.
+        private static void DestroyPending()
+        {
+            foreach (GameObject gameObject in destroying.ToList())
+            {
+                foreach (MonoBehaviour component in gameObject.components)
+                {
+                    component.enabled = false;
+                    component.Send("OnDestroy");
+                    component.destroyed = true;
+                }
+                gameObject.destroyed = true;
+                objects.Remove(gameObject);
+                destroying.Remove(gameObject);
+            }
+        }
 
         // One frame of the player loop: Start for new components, due Invokes, then Update.
         public static void Frame(float deltaTime)
         {
+            DestroyPending();
             Time.deltaTime = deltaTime;
             now += deltaTime;
             List<MonoBehaviour> components = objects.SelectMany(gameObject => gameObject.components).ToList();
@@ -195,6 +233,7 @@ namespace UnityEngine
         public static void Reset()
         {
             objects.ToList().ForEach(Object.Destroy);
+            DestroyPending();
             now = 0;
             Time.deltaTime = 0;
             File.Delete(PlayerPrefs.FileName);

@@ -78,6 +78,7 @@ public class AdControllerTests : IDisposable
             Engine.Frame(5f);
             Assert.Equal(launch, PlayerPrefs.GetInt("PREFS_App_Launches", 0));
             GameObject.Destroy(controller.gameObject);
+            Engine.Frame(0f);
         }
         Assert.Empty(Shown("interstitial"));
         Launch();
@@ -316,6 +317,7 @@ public class AdControllerTests : IDisposable
         AdController controller = Launch();
         controller.ShowAdmobFullscreenAd();
         GameObject.Destroy(controller.gameObject);
+        Engine.Frame(0f);
         Assert.Contains("AdMob interstitial destroyed: YOUR_ADMOB_ANDROID_INTERSTITIAL_ID", Output);
         Assert.Contains("AdMob banner destroyed: YOUR_ADMOB_ANDROID_BANNER_ID", Output);
     }
