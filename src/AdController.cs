@@ -46,8 +46,14 @@ public class AdController : MonoBehaviour
 
     private void Awake()
     {
-        // The last instance to run Awake becomes the shared one. DontDestroyOnLoad keeps it
-        // through scene loads, so its listeners and native ad objects persist.
+        // The first instance to run Awake becomes the shared one. DontDestroyOnLoad keeps it
+        // through scene loads, so its listeners and native ad objects persist. Copies made when
+        // the scene is loaded again are destroyed.
+        if (sharedInstance != null)
+        {
+            Destroy(gameObject);
+            return;
+        }
         sharedInstance = this;
         DontDestroyOnLoad(gameObject);
     }

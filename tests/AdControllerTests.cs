@@ -70,6 +70,17 @@ public class AdControllerTests : IDisposable
     }
 
     [Fact]
+    public void LoadingTheSceneAgainKeepsOnlyTheFirstController()
+    {
+        AdController controller = Launch();
+        Launch();
+        Assert.Same(controller, AdController.SharedInstance());
+        Chartboost.cacheRewardedVideo(CBLocation.Default);
+        Chartboost.showRewardedVideo(CBLocation.Default);
+        Assert.Single(rewards);
+    }
+
+    [Fact]
     public void LaunchAdComesFromTheFourthLaunchOn()
     {
         for (int launch = 1; launch <= 3; launch++)
