@@ -348,6 +348,10 @@ public class AdController : MonoBehaviour
     //This will display the next best ad
     public void ShowBestFullscreenAd()
     {
+        if (!isAdsEnabled)
+        {
+            return;
+        }
         bool isAdShown = false;
         int count = UnityEngine.Random.Range(0, 4);
         // With int bounds Random.Range excludes the maximum, so count is 0, 1 or 2. AppLovin goes
@@ -425,6 +429,10 @@ public class AdController : MonoBehaviour
 
     public void ShowMoreAppsCloseAd()
     {
+        if (!isAdsEnabled)
+        {
+            return;
+        }
         // Runs when the More Apps page closes. It tries AdMob, Chartboost, AppLovin and Unity in
         // that order and stops at the first one that shows.
         if (ShowAdmobFullscreenAd())

@@ -211,7 +211,7 @@ public class AdControllerTests : IDisposable
     [Fact]
     public void TimerShowsAnAdAfterMoreThanAHundredSeconds()
     {
-        Launch();
+        AdController controller = Launch();
         Engine.Frame(100f);
         Engine.Frame(1f);
         Assert.Empty(Shown("interstitial"));
@@ -219,6 +219,9 @@ public class AdControllerTests : IDisposable
         Assert.Single(Shown("interstitial"));
         Assert.Contains("Timer has shown ads", Output);
         Engine.Frame(100f);
+        Engine.Frame(1f);
+        Assert.Single(Shown("interstitial"));
+        controller.isAdsEnabled = false;
         Engine.Frame(1f);
         Assert.Single(Shown("interstitial"));
     }
@@ -297,6 +300,9 @@ public class AdControllerTests : IDisposable
     {
         AdController controller = Launch();
         Engine.Frame(2f);
+        controller.isAdsEnabled = false;
+        controller.ShowMoreAppsCloseAd();
+        controller.isAdsEnabled = true;
         controller.ShowMoreAppsCloseAd();
         Ad.AdsAvailable = false;
         controller.ShowMoreAppsCloseAd();
