@@ -1,6 +1,6 @@
 // Plays the Unity host for AdController: one scene with the AdController object, frames of game
 // time, then what a game's rewarded-video and More Apps buttons would call.
-// Usage: dotnet run --project example -- [Android|IPhonePlayer|OSXEditor] [seconds]
+// Usage: dotnet run --project example -- [Android|IPhonePlayer|OSXEditor|WindowsEditor|LinuxEditor] [seconds]
 using System;
 using UnityEngine;
 using UnityEngine.UI;

@@ -61,8 +61,7 @@ public class AdController : MonoBehaviour
     // Use this for initialization
     void Start()
     {
-        // Only the macOS editor counts as the editor here, so on any other platform the SDKs are
-        // initialised.
+        // In the editor no SDK is initialised.
         if (!isEditor())
         {
             AppLovin.SetSdkKey(AppLovin_SDK_KEY);
@@ -166,7 +165,8 @@ public class AdController : MonoBehaviour
 
     public static bool isEditor()
     {
-        return Application.platform == RuntimePlatform.OSXEditor;
+        return Application.platform == RuntimePlatform.OSXEditor || Application.platform == RuntimePlatform.WindowsEditor
+            || Application.platform == RuntimePlatform.LinuxEditor;
     }
 
     #region ================ Chartboost Delegates ================

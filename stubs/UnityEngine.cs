@@ -12,6 +12,8 @@ namespace UnityEngine
     public enum RuntimePlatform
     {
         OSXEditor,
+        WindowsEditor,
+        LinuxEditor,
         IPhonePlayer,
         Android
     }
