@@ -209,9 +209,10 @@ namespace UnityEngine
                     component.Send("OnDestroy");
                     component.destroyed = true;
                 }
-                gameObject.destroyed = true;
+                // Out of the lists first: Equals treats any two destroyed objects as equal.
                 objects.Remove(gameObject);
                 destroying.Remove(gameObject);
+                gameObject.destroyed = true;
             }
         }
 
