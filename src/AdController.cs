@@ -596,7 +596,7 @@ public class AdController : MonoBehaviour
         // Only one BannerView is ever created. Later calls only show it again.
         if (admobBannerView == null)
         {
-            RequestBanner(AdPosition.Bottom);
+            RequestBanner(bannerPosition);
         }
         else
         {
