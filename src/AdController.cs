@@ -353,11 +353,10 @@ public class AdController : MonoBehaviour
             return;
         }
         bool isAdShown = false;
-        int count = UnityEngine.Random.Range(0, 4);
         // With int bounds Random.Range excludes the maximum, so count is 0, 1 or 2. AppLovin goes
         // first two times in three and AdMob one time in three. Each choice falls back to the
         // other networks.
-        count = UnityEngine.Random.Range(0, 3);
+        int count = UnityEngine.Random.Range(0, 3);
         if (count == 0 || count == 1)
         {
             isAdShown = ShowAppLovinFullScreenAd();
